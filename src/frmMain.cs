@@ -886,6 +886,8 @@ namespace WinDu
         {
             if (item == null)
             {
+                // The text is cleared too, or the tooltip shows the last segment again over an empty part of the chart.
+                tipChart.SetToolTip(sunburst, null);
                 tipChart.Hide(sunburst);
                 return;
             }
