@@ -78,6 +78,10 @@ namespace WinDu.Tests
         public DiskItem Root => (DiskItem)Field("_scanRoot");
         public bool Scanning => Field("_cts") != null;
 
+        /// <summary>The rings that the chart draws and hit-tests.</summary>
+        public System.Collections.Generic.List<ChartSegment> Segments =>
+            (System.Collections.Generic.List<ChartSegment>)typeof(SunburstChart).GetField("_segments", Private).GetValue(Find<SunburstChart>("sunburst"));
+
         /// <summary>Calls a handler that the designer wires, as the control's event would.</summary>
         public void Call(string handler, params object[] args) =>
             typeof(frmMain).GetMethod(handler, Private).Invoke(Form, args);

@@ -232,8 +232,7 @@ namespace WinDu.Tests
 
             Assert.Equal(3, chart.MaxDepth);
             Assert.Equal("深さ: 3 ▼", h.Find<Button>("btnDepth").Text);
-            var segments = (System.Collections.IList)typeof(SunburstChart).GetField("_segments", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chart);
-            Assert.Equal(2, segments.Cast<ChartSegment>().Max(s => s.Depth));
+            Assert.Equal(2, h.Segments.Max(s => s.Depth));
             Assert.Equal(3, Settings.Load().SunburstDepth);
         }
 
@@ -265,7 +264,7 @@ namespace WinDu.Tests
             string root = h.MakeTree();
             h.Scan(root);
             var chart = h.Find<SunburstChart>("sunburst");
-            var segments = ((System.Collections.IList)typeof(SunburstChart).GetField("_segments", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chart)).Cast<ChartSegment>().ToList();
+            var segments = h.Segments;
             var tip = (ToolTip)h.Field("tipChart");
 
             string HoverOver(ChartSegment s)
