@@ -302,8 +302,8 @@ namespace WinDu
                 bool tooSmall = c.SizeBytes < otherLimit;
                 // Once the cap is reached, every later (smaller) child also goes to "other", even
                 // if it is above the threshold.
-                bool priceDeep = top.Count >= _maxItemsPerRing;
-                if (tooSmall || priceDeep)
+                bool capReached = top.Count >= _maxItemsPerRing;
+                if (tooSmall || capReached)
                 {
                     otherSum += c.SizeBytes;
                     otherCount++;
