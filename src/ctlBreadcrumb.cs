@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
-using WinDu;
 
 namespace WinDu
 {
@@ -195,11 +194,11 @@ namespace WinDu
 
         // --- 子コントロール生成 ---
 
-        private static System.Windows.Forms.Label BuildIcon()
+        private static Label BuildIcon()
         {
-            return new System.Windows.Forms.Label
+            return new Label
             {
-                Text = "📁", AutoSize = true, Font = new System.Drawing.Font("Segoe UI Emoji", FontSizeIcon),
+                Text = "📁", AutoSize = true, Font = new Font("Segoe UI Emoji", FontSizeIcon),
                 Margin = new Padding(0, 4, 6, 4), Padding = new Padding(0),
             };
         }
@@ -209,7 +208,7 @@ namespace WinDu
             LinkLabel link = new LinkLabel();
             link.Text = text;
             link.AutoSize = true;
-            link.Font = new System.Drawing.Font("Yu Gothic UI", FontSize);
+            link.Font = new Font("Yu Gothic UI", FontSize);
             link.Margin = new Padding(2, 5, 2, 5);
             link.Padding = new Padding(3, 1, 3, 1);
             link.LinkBehavior = LinkBehavior.HoverUnderline;
